@@ -62,11 +62,12 @@ namespace GarleRix
         private string[] netprotocol = new string[] { "Tcp Client", "Tcp Server", "UDP" };
         private Socket cli = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         /// <summary>
-        /// One merge buffer serves every direction and every port of this dialog. Whichever handler
-        /// stored bytes last sets WholeSocket, WholeCLiKey or WholeUDPKey, and that decides where a
-        /// timer flush goes.
+        /// Merge buffers: list holds serial-to-network bytes, flushed by timer, and list2
+        /// network-to-serial bytes, flushed by timer2. Whichever handler stored bytes last sets
+        /// WholeSocket, WholeCLiKey or WholeUDPKey, and that decides where a timer flush goes.
         /// </summary>
         private System.Collections.ArrayList list = new System.Collections.ArrayList(1024000);
+        private System.Collections.ArrayList list2 = new System.Collections.ArrayList(1024000);
         private byte[] Buff1 = new byte[102400];
         /// <summary>
         /// Staging array for sends from the merge buffer. A single flush can carry at most its
@@ -612,19 +613,19 @@ namespace GarleRix
                                 // Full packets go out as soon as enough bytes are stored. For
                                 // example, with Packlong 100 and 250 bytes stored, two 100-byte
                                 // packets are written and the other 50 wait for the timer.
-                                if (StoreToList(buff1, (ushort)buff1.Length) >=
+                                if (StoreToList(list2, buff1, (ushort)buff1.Length) >=
                                     _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong)
                                 {
                                     byte[] data1 = new byte[_dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong];
                                     timer2.Enabled = false;
-                                    UInt16 nPackL = (ushort)(list.Count /
+                                    UInt16 nPackL = (ushort)(list2.Count /
                                                              _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong);
-                                    UInt16 nSurplus = (ushort)(list.Count %
+                                    UInt16 nSurplus = (ushort)(list2.Count %
                                                                _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong);
 
                                     for (int i = 0; i < nPackL; i++)
                                     {
-                                        list.CopyTo(
+                                        list2.CopyTo(
                                             i *
                                             _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong,
                                             data1, 0,
@@ -640,20 +641,20 @@ namespace GarleRix
                                     {
                                         byte[] TempData1 = new byte[nSurplus];
 
-                                        list.CopyTo(
+                                        list2.CopyTo(
                                             nPackL *
                                             _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong,
                                             TempData1, 0, nSurplus);
                                         // The list is cleared and the remainder re-stored so the
                                         // next packet starts at index 0.
-                                        list.Clear();
+                                        list2.Clear();
 
-                                        StoreToList(TempData1, nSurplus);
+                                        StoreToList(list2, TempData1, nSurplus);
                                         timer2.Enabled = true;
                                     }
                                     else
                                     {
-                                        list.Clear();
+                                        list2.Clear();
                                         timer2.Enabled = false;
                                     }
                                 }
@@ -768,16 +769,16 @@ namespace GarleRix
                                     timer2.Enabled = true;
                                     // Tells timer2_Tick which socket's port gets the leftovers.
                                     WholeCLiKey = ii;
-                                    if (StoreToList(buff1, (ushort)buff1.Length) >= _dic_Socket_VSDate[ii].Packlong)
+                                    if (StoreToList(list2, buff1, (ushort)buff1.Length) >= _dic_Socket_VSDate[ii].Packlong)
                                     {
                                         byte[] data1 = new byte[_dic_Socket_VSDate[ii].Packlong];
                                         timer2.Enabled = false;
-                                        UInt16 nPackL = (ushort)(list.Count / _dic_Socket_VSDate[ii].Packlong);
-                                        UInt16 nSurplus = (ushort)(list.Count % _dic_Socket_VSDate[ii].Packlong);
+                                        UInt16 nPackL = (ushort)(list2.Count / _dic_Socket_VSDate[ii].Packlong);
+                                        UInt16 nSurplus = (ushort)(list2.Count % _dic_Socket_VSDate[ii].Packlong);
 
                                         for (int i = 0; i < nPackL; i++)
                                         {
-                                            list.CopyTo(i * _dic_Socket_VSDate[ii].Packlong, data1, 0,
+                                            list2.CopyTo(i * _dic_Socket_VSDate[ii].Packlong, data1, 0,
                                                 _dic_Socket_VSDate[ii].Packlong);
                                             _dic_Socket_VSport[ii].WriteArray(data1);
 
@@ -789,17 +790,17 @@ namespace GarleRix
                                         {
                                             byte[] TempData = new byte[nSurplus];
 
-                                            list.CopyTo(nPackL * _dic_Socket_VSDate[ii].Packlong, TempData, 0,
+                                            list2.CopyTo(nPackL * _dic_Socket_VSDate[ii].Packlong, TempData, 0,
                                                 nSurplus);
-                                            list.Clear();
+                                            list2.Clear();
 
-                                            StoreToList(TempData, nSurplus);
+                                            StoreToList(list2, TempData, nSurplus);
                                             timer2.Enabled = true;
 
                                         }
                                         else
                                         {
-                                            list.Clear();
+                                            list2.Clear();
                                             timer2.Enabled = false;
                                         }
                                     }
@@ -895,6 +896,7 @@ namespace GarleRix
                                 }
                                 catch (Exception ex)
                                 {
+                                    Thread.Sleep(200);
                                     continue;
                                 }
                         }
@@ -941,11 +943,13 @@ namespace GarleRix
                             }
                         }
                         // A failed redial lands in the inner catch. The next Receive on the closed
-                        // socket throws again, so redialling is retried on every pass.
+                        // socket throws again, so redialling is retried every 200 ms, as a refused
+                        // connect can return at once.
                         continue;
                     }
                     catch (Exception e)
                     {
+                        Thread.Sleep(200);
                         continue;
                     }
                 }
@@ -963,18 +967,18 @@ namespace GarleRix
             {
                 // Every pending byte is written in one piece, then the list is emptied and the
                 // timer stopped.
-                byte[] data = new byte[list.Count];
-                list.CopyTo(0, data, 0, list.Count);
+                byte[] data = new byte[list2.Count];
+                list2.CopyTo(0, data, 0, list2.Count);
                 _dic_Socket_VSport[WholeCLiKey].WriteArray(data);
-                list.Clear();
+                list2.Clear();
                 timer2.Enabled = false;
             }
             else
             {
-                byte[] data = new byte[list.Count];
-                list.CopyTo(0, data, 0, list.Count);
+                byte[] data = new byte[list2.Count];
+                list2.CopyTo(0, data, 0, list2.Count);
                 _dic_Com_AxVSPort[WholeUDPKey].WriteArray(data);
-                list.Clear();
+                list2.Clear();
                 timer2.Enabled = false;
             }
         }
@@ -1021,7 +1025,7 @@ namespace GarleRix
         /// <param name="buf"></param>
         /// <param name="size"></param>
         /// <returns></returns>
-        private ushort StoreToList(byte[] buf, ushort size)
+        private ushort StoreToList(System.Collections.ArrayList list, byte[] buf, ushort size)
         {
             for (ushort i = 0; i < size; i++)
             {
@@ -1064,7 +1068,7 @@ namespace GarleRix
                             // Tells timer_Tick which socket receives the leftovers.
                             WholeSocket = ii;
 
-                            if (StoreToList(data, (ushort) data.Length) >=
+                            if (StoreToList(list, data, (ushort) data.Length) >=
                                 _dic_Socket_VSDate[ii].Packlong)
                             {
                                 timer.Enabled = false;
@@ -1089,7 +1093,7 @@ namespace GarleRix
                                     list.CopyTo(nPackL * _dic_Socket_VSDate[ii].Packlong, TempData, 0, nSurplus);
                                     list.Clear();
 
-                                    StoreToList(TempData, nSurplus);
+                                    StoreToList(list, TempData, nSurplus);
                                     timer.Enabled = true;
                                 }
                                 else
@@ -1140,7 +1144,7 @@ namespace GarleRix
             }
             else if (Netpro_comboBox.Text == "UDP")
             {
-                label3.Text = "目标IP/域名:";
+                label3.Text = language.label3_enum[LanguageFlag];
                 Localport_textBox.Enabled = true;
                 Localip_comboBox.Enabled = true;
                 Destip_comboBox.Enabled = true;
@@ -1252,7 +1256,7 @@ namespace GarleRix
                                 timer.Enabled = true;
                                 // Tells timer_Tick which client receives the leftovers.
                                 WholeSocket = ii;
-                                if (StoreToList(data, (ushort) data.Length) >= _dic_Com_VSDate[key].Packlong)
+                                if (StoreToList(list, data, (ushort) data.Length) >= _dic_Com_VSDate[key].Packlong)
                                 {
                                     timer.Enabled = false;
                                     UInt16 nPackL = (ushort) (list.Count / _dic_Com_VSDate[key].Packlong);
@@ -1273,7 +1277,7 @@ namespace GarleRix
                                         list.CopyTo(nPackL * _dic_Com_VSDate[key].Packlong, TempData, 0, nSurplus);
                                         list.Clear();
 
-                                        StoreToList(TempData, nSurplus);
+                                        StoreToList(list, TempData, nSurplus);
                                         timer.Enabled = true;
                                     }
                                     else
@@ -1422,16 +1426,16 @@ namespace GarleRix
                                 // Same packet rule as TCP. For example, a 300-byte datagram with
                                 // Packlong 128 writes two 128-byte packets and keeps 44 for the
                                 // timer.
-                                if (StoreToList(recvData, (ushort) recvData.Length) >= _dic_Com_VSDate[key].Packlong)
+                                if (StoreToList(list2, recvData, (ushort) recvData.Length) >= _dic_Com_VSDate[key].Packlong)
                                 {
                                     byte[] data1 = new byte[_dic_Com_VSDate[key].Packlong];
                                     timer2.Enabled = false;
-                                    UInt16 nPackL = (ushort) (list.Count / _dic_Com_VSDate[key].Packlong);
-                                    UInt16 nSurplus = (ushort) (list.Count % _dic_Com_VSDate[key].Packlong);
+                                    UInt16 nPackL = (ushort) (list2.Count / _dic_Com_VSDate[key].Packlong);
+                                    UInt16 nSurplus = (ushort) (list2.Count % _dic_Com_VSDate[key].Packlong);
 
                                     for (int i = 0; i < nPackL; i++)
                                     {
-                                        list.CopyTo(
+                                        list2.CopyTo(
                                             i *
                                             _dic_Com_VSDate[key].Packlong,
                                             data1, 0,
@@ -1444,18 +1448,18 @@ namespace GarleRix
                                     {
                                         byte[] TempData1 = new byte[nSurplus];
 
-                                        list.CopyTo(
+                                        list2.CopyTo(
                                             nPackL *
                                             _dic_Com_VSDate[key].Packlong,
                                             TempData1, 0, nSurplus);
-                                        list.Clear();
+                                        list2.Clear();
 
-                                        StoreToList(TempData1, nSurplus);
+                                        StoreToList(list2, TempData1, nSurplus);
                                         timer2.Enabled = true;
                                     }
                                     else
                                     {
-                                        list.Clear();
+                                        list2.Clear();
                                         timer2.Enabled = false;
                                     }
                                 }
@@ -1544,7 +1548,7 @@ namespace GarleRix
                         // WholeUDPKey.
                         UupFlag = true;
                         WholeUDPKey = key;
-                        if (StoreToList(data, (ushort) data.Length) >= _dic_Com_VSDate[key].Packlong)
+                        if (StoreToList(list, data, (ushort) data.Length) >= _dic_Com_VSDate[key].Packlong)
                         {
                             timer.Enabled = false;
                             UInt16 nPackL = (ushort) (list.Count / _dic_Com_VSDate[key].Packlong);
@@ -1567,7 +1571,7 @@ namespace GarleRix
                                 list.CopyTo(nPackL * _dic_Com_VSDate[key].Packlong, TempData, 0, nSurplus);
                                 list.Clear();
 
-                                StoreToList(TempData, nSurplus);
+                                StoreToList(list, TempData, nSurplus);
                                 timer.Enabled = true;
                             }
                             else
@@ -1913,10 +1917,10 @@ namespace GarleRix
         private System.Windows.Forms.Label label3;
 
         /// <summary>
-        /// Static, so all dialogs share one timer. Each constructor adds its own Elapsed handler,
-        /// so a flush calls the handler of every dialog created so far.
+        /// Flushes this dialog's network-to-serial leftovers. Each dialog has its own, as it has
+        /// its own timer.
         /// </summary>
-        private static System.Timers.Timer timer2 = new System.Timers.Timer();
+        private System.Timers.Timer timer2 = new System.Timers.Timer();
         /// <summary>
         /// 添加所有Tcp连接成功的Socket 以及所对应的虚拟串口
         /// 当关闭串口时，根据Socket关闭

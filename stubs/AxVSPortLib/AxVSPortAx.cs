@@ -113,8 +113,11 @@ namespace AxVSPortLib
                 p.Link = Path.Combine(dir, name);
                 // A link left behind by a process that has gone is replaced.
                 unlink(p.Link);
+                // The slave is opened and closed once, so the master shows POLLHUP, as it does
+                // after a program has closed the port, until a program opens it.
                 if (grantpt(fd) != 0 || unlockpt(fd) != 0 || tcgetattr(fd, p.Termios) != 0 ||
-                    (p.Slave = Marshal.PtrToStringAnsi(ptsname(fd))) == null || symlink(p.Slave, p.Link) != 0)
+                    (p.Slave = Marshal.PtrToStringAnsi(ptsname(fd))) == null ||
+                    close(open(p.Slave, O_RDWR | O_NOCTTY)) != 0 || symlink(p.Slave, p.Link) != 0)
                 {
                     close(fd);
                     return false;
@@ -295,6 +298,7 @@ namespace AxVSPortLib
         [DllImport("libc")] private static extern int poll(ref PollFd fds, uint count, int timeout);
         [DllImport("libc")] private static extern int read(int fd, byte[] buff, IntPtr count);
         [DllImport("libc")] private static extern int write(int fd, byte[] buff, IntPtr count);
+        [DllImport("libc")] private static extern int open(string path, int flags);
         [DllImport("libc")] private static extern int close(int fd);
         [DllImport("libc")] private static extern int symlink(string target, string link);
         [DllImport("libc")] private static extern int unlink(string path);
