@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -226,18 +227,13 @@ namespace AxVSPortLib
                     continue;
                 }
                 byte[] termios = new byte[TermiosSize];
-                if (tcgetattr(p.Fd, termios) == 0 && !StructuralEquals(termios, p.Termios))
+                if (tcgetattr(p.Fd, termios) == 0 && !termios.SequenceEqual(p.Termios))
                 {
                     p.Termios = termios;
                     Raise(p, c => c.OnBaudRate?.Invoke(c, new _IVSPortAxEvents_OnBaudRateEvent()));
                 }
             }
             close(p.Fd);
-        }
-
-        private static bool StructuralEquals(byte[] a, byte[] b)
-        {
-            return ((System.Collections.IStructuralEquatable)a).Equals(b, System.Collections.StructuralComparisons.StructuralEqualityComparer);
         }
 
         private static void Raise(Port p, Action<AxVSPortAx> handler)

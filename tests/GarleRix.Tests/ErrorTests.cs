@@ -51,7 +51,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void TcpServerWithALocalPortTakenOrAnAddressThatDoesNotParse()
+        public void TcpServerWithALocalPortTakenOrAPortThatDoesNotParse()
         {
             Form1 main = Ui.Main();
             TcpListener taken = Ui.Listen();
