@@ -180,6 +180,10 @@ namespace GarleRix.Tests
             server.AcceptSocket().Close();
             server.Stop();
             Ui.WaitFor(() => Ui.Row(main, "COM107")[4] == "Disconnected");
+            // While the server is down the redial is paced, not spinning a core.
+            TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+            System.Threading.Thread.Sleep(1000);
+            Assert.True((Process.GetCurrentProcess().TotalProcessorTime - cpu).TotalMilliseconds < 500);
 
             server = Ui.Listen(port);
             Ui.WaitFor(server.Pending);
