@@ -933,7 +933,7 @@ namespace GarleRix
                             
                             
                             
-                            if (TempCli.Connected)
+                            if (ii == ClientSocket && TempCli.Connected)
                             {
                                 _dic_Socket_VSDate[ii].SetVsNetState(_dic_Socket_VSDate[ii].VsNetState =
                                     form1.LanguageFlagf == 1
@@ -994,7 +994,10 @@ namespace GarleRix
             {
                 // Leftovers are staged in Buff2, and only list.Count bytes are sent.
                 list.CopyTo(0, Buff2, 0, list.Count);
-                WholeSocket.Send(Buff2, list.Count, SocketFlags.None);
+                if (WholeSocket == Sersocket)
+                    TcpSer_SendAll(Buff2, list.Count);
+                else
+                    WholeSocket.Send(Buff2, list.Count, SocketFlags.None);
                 list.Clear();
                 timer.Enabled = false;
             }
@@ -1227,76 +1230,89 @@ namespace GarleRix
         }
 
         /// <summary>
-        /// Serial data from the TCP server port. It goes to every accepted client whose port is the
-        /// sender, using the record found by matching the port in _dic_Com_AxVSPort.
+        /// Serial data from the TCP server port. Each read is handled once and goes to every
+        /// accepted client whose port is the sender, using the record found by matching the port
+        /// in _dic_Com_AxVSPort.
         /// </summary>
         private void axVSPortAx_TcpS_OnRxChar(object sender, _IVSPortAxEvents_OnRxCharEvent e)
         {
             byte[] data = axVSPortAx_TcpS.ReadArray(e.count) as byte[];
             int writeBytes = data.Length;
-            foreach (Socket ii in _dic_TcpCliSocket_VSport.Keys)
+            // A read is handled once, and only while a client is connected.
+            if (_dic_TcpCliSocket_VSport.ContainsValue(axVSPortAx_TcpS))
             {
-                if (_dic_TcpCliSocket_VSport[ii].Equals(sender))
+                foreach (string key in _dic_Com_AxVSPort.Keys)
                 {
-                    foreach (string key in _dic_Com_AxVSPort.Keys)
+                    if (_dic_Com_AxVSPort[key].Equals(sender))
                     {
-                        if (_dic_Com_AxVSPort[key].Equals(sender))
+                        if (_dic_Com_VSDate[key].Packlong == 1 && _dic_Com_VSDate[key].timerInterval == 1)
                         {
-                            if (_dic_Com_VSDate[key].Packlong == 1 && _dic_Com_VSDate[key].timerInterval == 1)
-                            {
-                                ii.Send(data);
-                            }
+                            TcpSer_SendAll(data, data.Length);
+                        }
+                        else
+                        {
+                            if (_dic_Com_VSDate[key].timerInterval == 0)
+                                timer.Interval = 1;
                             else
+                                timer.Interval = (int) _dic_Com_VSDate[key].timerInterval;
+                            timer.Enabled = false;
+                            timer.Enabled = true;
+                            // Tells timer_Tick to send the leftovers to every client.
+                            WholeSocket = Sersocket;
+                            if (StoreToList(list, data, (ushort) data.Length) >= _dic_Com_VSDate[key].Packlong)
                             {
-                                if (_dic_Com_VSDate[key].timerInterval == 0)
-                                    timer.Interval = 1;
-                                else
-                                    timer.Interval = (int) _dic_Com_VSDate[key].timerInterval;
                                 timer.Enabled = false;
-                                timer.Enabled = true;
-                                // Tells timer_Tick which client receives the leftovers.
-                                WholeSocket = ii;
-                                if (StoreToList(list, data, (ushort) data.Length) >= _dic_Com_VSDate[key].Packlong)
+                                UInt16 nPackL = (ushort) (list.Count / _dic_Com_VSDate[key].Packlong);
+                                UInt16 nSurplus = (ushort) (list.Count % _dic_Com_VSDate[key].Packlong);
+                                for (int i = 0; i < nPackL; i++)
+                                {
+                                    list.CopyTo(i * _dic_Com_VSDate[key].Packlong, Buff2, 0,
+                                        (int) _dic_Com_VSDate[key].Packlong);
+                                    TcpSer_SendAll(Buff2, (int) _dic_Com_VSDate[key].Packlong);
+
+                                    Thread.Sleep(2);
+                                }
+
+                                if (nSurplus != 0)
+                                {
+                                    byte[] TempData = new byte[nSurplus];
+
+                                    list.CopyTo(nPackL * _dic_Com_VSDate[key].Packlong, TempData, 0, nSurplus);
+                                    list.Clear();
+
+                                    StoreToList(list, TempData, nSurplus);
+                                    timer.Enabled = true;
+                                }
+                                else
                                 {
                                     timer.Enabled = false;
-                                    UInt16 nPackL = (ushort) (list.Count / _dic_Com_VSDate[key].Packlong);
-                                    UInt16 nSurplus = (ushort) (list.Count % _dic_Com_VSDate[key].Packlong);
-                                    for (int i = 0; i < nPackL; i++)
-                                    {
-                                        list.CopyTo(i * _dic_Com_VSDate[key].Packlong, Buff2, 0,
-                                            (int) _dic_Com_VSDate[key].Packlong);
-                                        ii.Send(Buff2, (int) _dic_Com_VSDate[key].Packlong, SocketFlags.None);
-
-                                        Thread.Sleep(2);
-                                    }
-
-                                    if (nSurplus != 0)
-                                    {
-                                        byte[] TempData = new byte[nSurplus];
-
-                                        list.CopyTo(nPackL * _dic_Com_VSDate[key].Packlong, TempData, 0, nSurplus);
-                                        list.Clear();
-
-                                        StoreToList(list, TempData, nSurplus);
-                                        timer.Enabled = true;
-                                    }
-                                    else
-                                    {
-                                        timer.Enabled = false;
-                                        list.Clear();
-                                    }
+                                    list.Clear();
                                 }
                             }
+                        }
 
-                            int uartCount = (int)_dic_Com_VSDate[key].UartRecveBytes + writeBytes;
-                            _dic_Com_VSDate[key].UartRecveBytes = (uint) uartCount;
-                            _dic_Com_VSDate[key].SetVsUartReceCnt((uint) uartCount);
-                            if (form1.minitorflag && form1.minitorCom.Equals(key))
-                            {
-                                form1.monitor.AddListview(key, writeBytes, data, Color.Black);
-                            }
+                        int uartCount = (int)_dic_Com_VSDate[key].UartRecveBytes + writeBytes;
+                        _dic_Com_VSDate[key].UartRecveBytes = (uint) uartCount;
+                        _dic_Com_VSDate[key].SetVsUartReceCnt((uint) uartCount);
+                        if (form1.minitorflag && form1.minitorCom.Equals(key))
+                        {
+                            form1.monitor.AddListview(key, writeBytes, data, Color.Black);
                         }
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends to every client connected to this dialog's TCP server port.
+        /// </summary>
+        private void TcpSer_SendAll(byte[] buf, int size)
+        {
+            foreach (Socket ii in _dic_TcpCliSocket_VSport.Keys)
+            {
+                if (_dic_TcpCliSocket_VSport[ii].Equals(axVSPortAx_TcpS))
+                {
+                    ii.Send(buf, size, SocketFlags.None);
                 }
             }
         }

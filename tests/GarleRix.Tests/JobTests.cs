@@ -110,6 +110,7 @@ namespace GarleRix.Tests
                 sp.Write("all");
                 Assert.Equal("all", Ui.Receive(c1.Client, 3));
                 Assert.Equal("all", Ui.Receive(c2.Client, 3));
+                Ui.WaitFor(() => Ui.Row(main, "COM104")[9] == "3");
                 c1.Client.Send(Ui.Bytes("one"));
                 Assert.Equal("one", sp.Read(3));
                 c2.Client.Send(Ui.Bytes("two"));
@@ -168,6 +169,24 @@ namespace GarleRix.Tests
                 Assert.Equal("xy", Ui.Receive(peer));
                 Assert.Equal("uv", sp.Read(2));
             }
+
+            // A Tcp Server port gives every client the same packets and leftovers.
+            int port = Ui.FreePort();
+            Ui.Confirm(Ui.Fill(Ui.Add(main), "COM114", "Tcp Server", localPort: port));
+            TcpClient c1 = new TcpClient("127.0.0.1", port);
+            Ui.WaitFor(() => Ui.Row(main, "COM114")[6] == ((IPEndPoint)c1.Client.LocalEndPoint).Port.ToString());
+            TcpClient c2 = new TcpClient("127.0.0.1", port);
+            Ui.WaitFor(() => Ui.Row(main, "COM114")[6] == ((IPEndPoint)c2.Client.LocalEndPoint).Port.ToString());
+            using (Serial sp = new Serial("COM114"))
+            {
+                Stopwatch watch = Stopwatch.StartNew();
+                sp.Write("0123456789");
+                Assert.Equal("01234567", Ui.Receive(c1.Client, 8));
+                Assert.Equal("01234567", Ui.Receive(c2.Client, 8));
+                Assert.Equal("89", Ui.Receive(c1.Client, 2));
+                Assert.Equal("89", Ui.Receive(c2.Client, 2));
+                Assert.True(watch.ElapsedMilliseconds >= 250);
+            }
         }
 
         [Fact]
@@ -177,6 +196,7 @@ namespace GarleRix.Tests
             TcpListener server = Ui.Listen();
             int port = Ui.Port(server);
             Ui.Confirm(Ui.Fill(Ui.Add(main), "COM107", "Tcp Client", port));
+            Ui.Confirm(Ui.Fill(Ui.Add(main), "COM115", "Tcp Server", localPort: Ui.FreePort()));
             server.AcceptSocket().Close();
             server.Stop();
             Ui.WaitFor(() => Ui.Row(main, "COM107")[4] == "Disconnected");
@@ -195,6 +215,8 @@ namespace GarleRix.Tests
                 sp.Write("again");
                 Assert.Equal("again", Ui.Receive(peer, 5));
             }
+            // The redial changes only its own port's record.
+            Assert.Equal("Listen...", Ui.Row(main, "COM115")[4]);
         }
 
         [Fact]
