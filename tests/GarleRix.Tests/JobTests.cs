@@ -101,10 +101,8 @@ namespace GarleRix.Tests
             Assert.Equal("Listen...", Ui.Row(main, "COM104")[4]);
             using (Serial sp = new Serial("COM104"))
             {
-                TcpClient c1 = new TcpClient("127.0.0.1", port);
-                Ui.WaitFor(() => Ui.Row(main, "COM104")[6] == ((IPEndPoint)c1.Client.LocalEndPoint).Port.ToString());
-                TcpClient c2 = new TcpClient("127.0.0.1", port);
-                Ui.WaitFor(() => Ui.Row(main, "COM104")[6] == ((IPEndPoint)c2.Client.LocalEndPoint).Port.ToString());
+                TcpClient c1 = Ui.Connect(main, "COM104", port);
+                TcpClient c2 = Ui.Connect(main, "COM104", port);
                 Assert.Equal(new[] { "Connected", "127.0.0.1" }, Ui.Row(main, "COM104").Skip(4).Take(2));
 
                 sp.Write("all");
@@ -173,10 +171,8 @@ namespace GarleRix.Tests
             // A Tcp Server port gives every client the same packets and leftovers.
             int port = Ui.FreePort();
             Ui.Confirm(Ui.Fill(Ui.Add(main), "COM114", "Tcp Server", localPort: port));
-            TcpClient c1 = new TcpClient("127.0.0.1", port);
-            Ui.WaitFor(() => Ui.Row(main, "COM114")[6] == ((IPEndPoint)c1.Client.LocalEndPoint).Port.ToString());
-            TcpClient c2 = new TcpClient("127.0.0.1", port);
-            Ui.WaitFor(() => Ui.Row(main, "COM114")[6] == ((IPEndPoint)c2.Client.LocalEndPoint).Port.ToString());
+            TcpClient c1 = Ui.Connect(main, "COM114", port);
+            TcpClient c2 = Ui.Connect(main, "COM114", port);
             using (Serial sp = new Serial("COM114"))
             {
                 Stopwatch watch = Stopwatch.StartNew();

@@ -131,6 +131,14 @@ namespace GarleRix.Tests
             return server;
         }
 
+        /// <summary>Connects a client to a Tcp Server port and waits until the port's row shows it.</summary>
+        public static TcpClient Connect(Form1 main, string com, int port)
+        {
+            TcpClient client = new TcpClient("127.0.0.1", port);
+            WaitFor(() => Row(main, com)[6] == ((IPEndPoint)client.Client.LocalEndPoint).Port.ToString());
+            return client;
+        }
+
         public static UdpClient Udp()
         {
             return new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
