@@ -65,6 +65,8 @@ namespace GarleRix
         /// Merge buffers: list holds serial-to-network bytes, flushed by timer, and list2
         /// network-to-serial bytes, flushed by timer2. Whichever handler stored bytes last sets
         /// WholeSocket, WholeCLiKey or WholeUDPKey, and that decides where a timer flush goes.
+        /// The receive threads and timer2's pool thread share list2, so each uses it under its
+        /// lock.
         /// </summary>
         private System.Collections.ArrayList list = new System.Collections.ArrayList(1024000);
         private System.Collections.ArrayList list2 = new System.Collections.ArrayList(1024000);
@@ -229,14 +231,13 @@ namespace GarleRix
                             // cli is created once with the form. Connect blocks the UI thread
                             // until it connects or throws.
                             cli.Connect(ipe);
-                            // The endpoint and port maps are filled before the thread starts,
-                            // because ClientReceiveMsg looks its socket up in them as soon as data
-                            // arrives.
+                            // The endpoint and port maps are filled here. The thread starts
+                            // below, once the record and form1 are set too, because
+                            // ClientReceiveMsg looks them up as soon as data arrives.
                             _dic_Socket_point.Add(cli, ipe);
                             th_ClientReceive = new Thread(ClientReceiveMsg);
                             th_ClientReceive.IsBackground = true;
                             _dic_Socket_VSport.Add(cli, axVSPortAx1);
-                            th_ClientReceive.Start(cli);
                   
 
                         }
@@ -298,6 +299,7 @@ namespace GarleRix
                         // The owner must be Form1; it is used for the list refresh and by every
                         // handler below.
                         form1 = Owner as Form1;
+                        th_ClientReceive.Start(cli);
                         form1.UpdateList();
 
                     }
@@ -349,9 +351,9 @@ namespace GarleRix
                                 Ser_thread.Abort();
                             }
 
+                            // The thread starts below, once the maps and form1 are set.
                             Ser_thread = new Thread(AcceptInfo);
                             Ser_thread.IsBackground = true;
-                            Ser_thread.Start(Sersocket);
                         }
                         catch (Exception ex)
                         {
@@ -408,6 +410,7 @@ namespace GarleRix
                         }
                         Visible = false;
                         form1 = Owner as Form1;
+                        Ser_thread.Start(Sersocket);
                         form1.UpdateList();
                    
                     }
@@ -444,15 +447,16 @@ namespace GarleRix
                             axVSPortAx_UDP.SetBreak(true);
                         }
 
+                        UdpClient locCli = null;
                         try
                         {
                             // Binding fails if the local port is already taken. The outer catch
                             // then deletes the virtual port.
-                            UdpClient locCli = new UdpClient(new IPEndPoint(IPAddress.Parse(Localip_comboBox.Text),
+                            locCli = new UdpClient(new IPEndPoint(IPAddress.Parse(Localip_comboBox.Text),
                                 int.Parse(Localport_textBox.Text)));
+                            // The thread starts below, once the maps and form1 are set.
                             UDP_thread = new Thread(UDP_receiveMesg);
                             UDP_thread.IsBackground = true;
-                            UDP_thread.Start(locCli);
 
                             IPEndPoint DestIndPt = new IPEndPoint(IPAddress.Parse(Destip_comboBox.Text),
                                 int.Parse(Destport_textBox.Text));
@@ -491,12 +495,19 @@ namespace GarleRix
                             }
                             Visible = false;
                             form1 = Owner as Form1;
+                            UDP_thread.Start(locCli);
                             form1.UpdateList();
 
                         }
                         catch (Exception ex)
                         {
                             MessageBox.Show("Udp Error:"+ex.Message + (LanguageFlag == 1 ? "请检查端口是否重复。":"Please check if the port is duplicate."), "");
+                            // The bound client is closed so a retry can bind the same local port.
+                            if (locCli != null)
+                            {
+                                locCli.Close();
+                            }
+
                             axVSPortAx_UDP.Delete();
                             return;
                         }
@@ -530,7 +541,7 @@ namespace GarleRix
                         _dic_Socket_VSport.Add(socket, _dic_Socket_VSport[sk]);
                         _dic_TcpCliSocket_VSport.Add(socket, _dic_Socket_VSport[sk]);
 
-                        foreach (string key in _dic_Com_Socket.Keys)
+                        foreach (string key in new List<string>(_dic_Com_Socket.Keys))
                         {
                             // The COM key is found by matching the listening socket, because that
                             // is what _dic_Com_Socket stores for a server.
@@ -582,7 +593,8 @@ namespace GarleRix
             {
                 try
                 {
-                    int temp = ClientSocket.Receive(buff);
+                    // This form of Receive returns no bytes for a reset instead of throwing.
+                    int temp = ClientSocket.Receive(buff, 0, buff.Length, SocketFlags.None, out SocketError error);
                     if (temp > 0)
                     {
                         Byte[] buff1 = new byte[temp];
@@ -598,67 +610,70 @@ namespace GarleRix
                             }
                             else
                             {
-                                if (_dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].timerInterval == 0)
-                                    timer2.Interval = 1;
-                                else
-                                    timer2.Interval = _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].timerInterval;
-                                // Disabling and then enabling restarts the countdown, so leftovers
-                                // are flushed one interval after the last chunk, not after the
-                                // first.
-                                timer2.Enabled = false;
-                                timer2.Enabled = true;
-                                // Tells timer2_Tick which socket's port receives the flushed
-                                // leftovers.
-                                WholeCLiKey = ClientSocket;
-                                // Full packets go out as soon as enough bytes are stored. For
-                                // example, with Packlong 100 and 250 bytes stored, two 100-byte
-                                // packets are written and the other 50 wait for the timer.
-                                if (StoreToList(list2, buff1, (ushort)buff1.Length) >=
-                                    _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong)
+                                lock (list2)
                                 {
-                                    byte[] data1 = new byte[_dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong];
-                                    timer2.Enabled = false;
-                                    UInt16 nPackL = (ushort)(list2.Count /
-                                                             _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong);
-                                    UInt16 nSurplus = (ushort)(list2.Count %
-                                                               _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong);
-
-                                    for (int i = 0; i < nPackL; i++)
-                                    {
-                                        list2.CopyTo(
-                                            i *
-                                            _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong,
-                                            data1, 0,
-                                            _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong);
-                                        _dic_Socket_VSport[ClientSocket].WriteArray(data1);
-
-
-                                        // Consecutive packets are spaced 2 ms apart.
-                                        Thread.Sleep(2);
-                                    }
-
-                                    if (nSurplus != 0)
-                                    {
-                                        byte[] TempData1 = new byte[nSurplus];
-
-                                        list2.CopyTo(
-                                            nPackL *
-                                            _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong,
-                                            TempData1, 0, nSurplus);
-                                        // The list is cleared and the remainder re-stored so the
-                                        // next packet starts at index 0.
-                                        list2.Clear();
-
-                                        StoreToList(list2, TempData1, nSurplus);
-                                        timer2.Enabled = true;
-                                    }
+                                    if (_dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].timerInterval == 0)
+                                        timer2.Interval = 1;
                                     else
+                                        timer2.Interval = _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].timerInterval;
+                                    // Disabling and then enabling restarts the countdown, so leftovers
+                                    // are flushed one interval after the last chunk, not after the
+                                    // first.
+                                    timer2.Enabled = false;
+                                    timer2.Enabled = true;
+                                    // Tells timer2_Tick which socket's port receives the flushed
+                                    // leftovers.
+                                    WholeCLiKey = ClientSocket;
+                                    // Full packets go out as soon as enough bytes are stored. For
+                                    // example, with Packlong 100 and 250 bytes stored, two 100-byte
+                                    // packets are written and the other 50 wait for the timer.
+                                    if (StoreToList(list2, buff1, buff1.Length) >=
+                                        _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong)
                                     {
-                                        list2.Clear();
+                                        byte[] data1 = new byte[_dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong];
                                         timer2.Enabled = false;
-                                    }
-                                }
+                                        int nPackL = list2.Count /
+                                                     _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong;
+                                        UInt16 nSurplus = (ushort)(list2.Count %
+                                                                   _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong);
 
+                                        for (int i = 0; i < nPackL; i++)
+                                        {
+                                            list2.CopyTo(
+                                                i *
+                                                _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong,
+                                                data1, 0,
+                                                _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong);
+                                            _dic_Socket_VSport[ClientSocket].WriteArray(data1);
+
+
+                                            // Consecutive packets are spaced 2 ms apart.
+                                            Thread.Sleep(2);
+                                        }
+
+                                        if (nSurplus != 0)
+                                        {
+                                            byte[] TempData1 = new byte[nSurplus];
+
+                                            list2.CopyTo(
+                                                nPackL *
+                                                _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].Packlong,
+                                                TempData1, 0, nSurplus);
+                                            // The list is cleared and the remainder re-stored so the
+                                            // next packet starts at index 0.
+                                            list2.Clear();
+
+                                            StoreToList(list2, TempData1, nSurplus);
+                                            timer2.Enabled = true;
+                                        }
+                                        else
+                                        {
+                                            list2.Clear();
+                                            timer2.Enabled = false;
+                                        }
+                                    }
+
+                                }
                             }
                            
                                 // The network byte count grows by every received chunk, in both
@@ -668,7 +683,7 @@ namespace GarleRix
                                 _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].NetRecvBytes = (uint)netCount;
                                 _dic_Com_VSDate[_dic_TcpCLiSocket_Com[ClientSocket]].SetVsNetReceCnt((uint)netCount);
 
-                            foreach (string iss in _dic_Com_VSDate.Keys)
+                            foreach (string iss in new List<string>(_dic_Com_VSDate.Keys))
                             {
                                 // Data reaches the monitor only while monitoring is on and set to
                                 // this COM name.
@@ -682,14 +697,15 @@ namespace GarleRix
                     }
                     else
                     {
-                        // Receive returning 0 means the client closed the connection. The flag
-                        // makes the cleanup below run once before the thread ends.
+                        // Receive returning no bytes means the client closed or reset the
+                        // connection. The flag makes the cleanup below run once before the thread
+                        // ends.
                         Thread.Sleep(100);
 
                         if (flag)
                         {
                             flag = false;
-                            foreach (Socket iss in _dic_TcpCLiSocket_Com.Keys)
+                            foreach (Socket iss in new List<Socket>(_dic_TcpCLiSocket_Com.Keys))
                             {
                                 if (iss.Equals(ClientSocket))
                                 {
@@ -700,10 +716,11 @@ namespace GarleRix
                                 }
                             }
                             // Once removed from these maps, the socket no longer gets serial data
-                            // and no longer counts toward this port.
+                            // and no longer counts toward this port, and it is closed.
                             _dic_TcpCLiSocket_Com.Remove(ClientSocket);
                             _dic_Socket_VSport.Remove(ClientSocket);
                             _dic_TcpCliSocket_VSport.Remove(ClientSocket);
+                            ClientSocket.Close();
 
                         }
                         else
@@ -733,10 +750,10 @@ namespace GarleRix
             // Chunks are at most 1024 bytes.
             Byte[] buff = new byte[1024];
             // The endpoint, port and record are kept so the socket's map entries can be rebuilt
-            // after a reconnect.
-            IPEndPoint ipe = null;
-            AxVSPortAx Serport = null;
-            VSDate Serdate = null;
+            // after a reconnect. All three maps are filled before this thread starts.
+            IPEndPoint ipe = _dic_Socket_point[ClientSocket];
+            AxVSPortAx Serport = _dic_Socket_VSport[ClientSocket];
+            VSDate Serdate = _dic_Socket_VSDate[ClientSocket];
             while (true)
             {
                 try
@@ -747,8 +764,9 @@ namespace GarleRix
                     {
                         Byte[] buff1 = new byte[temp];
                         Array.Copy(buff, buff1, temp);
-                        // Scans the map for this thread's own socket.
-                        foreach (Socket ii in _dic_Socket_VSport.Keys)
+                        // Scans a copy of the map's keys for this thread's own socket, as other
+                        // threads add and remove sockets meanwhile.
+                        foreach (Socket ii in new List<Socket>(_dic_Socket_VSport.Keys))
                         {
                             if (ii == ClientSocket && ClientSocket != null)
                             {
@@ -759,49 +777,52 @@ namespace GarleRix
                                 }
                                 else
                                 {
-                                    // Same merge rules as the server path: restart the countdown,
-                                    // store the bytes, and write every full Packlong packet.
-                                    if (_dic_Socket_VSDate[ii].timerInterval == 0)
-                                        timer2.Interval =1;
-                                    else
-                                        timer2.Interval = _dic_Socket_VSDate[ii].timerInterval;
-                                    timer2.Enabled = false;
-                                    timer2.Enabled = true;
-                                    // Tells timer2_Tick which socket's port gets the leftovers.
-                                    WholeCLiKey = ii;
-                                    if (StoreToList(list2, buff1, (ushort)buff1.Length) >= _dic_Socket_VSDate[ii].Packlong)
+                                    lock (list2)
                                     {
-                                        byte[] data1 = new byte[_dic_Socket_VSDate[ii].Packlong];
-                                        timer2.Enabled = false;
-                                        UInt16 nPackL = (ushort)(list2.Count / _dic_Socket_VSDate[ii].Packlong);
-                                        UInt16 nSurplus = (ushort)(list2.Count % _dic_Socket_VSDate[ii].Packlong);
-
-                                        for (int i = 0; i < nPackL; i++)
-                                        {
-                                            list2.CopyTo(i * _dic_Socket_VSDate[ii].Packlong, data1, 0,
-                                                _dic_Socket_VSDate[ii].Packlong);
-                                            _dic_Socket_VSport[ii].WriteArray(data1);
-
-
-                                            Thread.Sleep(2);
-                                        }
-
-                                        if (nSurplus != 0)
-                                        {
-                                            byte[] TempData = new byte[nSurplus];
-
-                                            list2.CopyTo(nPackL * _dic_Socket_VSDate[ii].Packlong, TempData, 0,
-                                                nSurplus);
-                                            list2.Clear();
-
-                                            StoreToList(list2, TempData, nSurplus);
-                                            timer2.Enabled = true;
-
-                                        }
+                                        // Same merge rules as the server path: restart the countdown,
+                                        // store the bytes, and write every full Packlong packet.
+                                        if (_dic_Socket_VSDate[ii].timerInterval == 0)
+                                            timer2.Interval =1;
                                         else
+                                            timer2.Interval = _dic_Socket_VSDate[ii].timerInterval;
+                                        timer2.Enabled = false;
+                                        timer2.Enabled = true;
+                                        // Tells timer2_Tick which socket's port gets the leftovers.
+                                        WholeCLiKey = ii;
+                                        if (StoreToList(list2, buff1, (ushort)buff1.Length) >= _dic_Socket_VSDate[ii].Packlong)
                                         {
-                                            list2.Clear();
+                                            byte[] data1 = new byte[_dic_Socket_VSDate[ii].Packlong];
                                             timer2.Enabled = false;
+                                            UInt16 nPackL = (ushort)(list2.Count / _dic_Socket_VSDate[ii].Packlong);
+                                            UInt16 nSurplus = (ushort)(list2.Count % _dic_Socket_VSDate[ii].Packlong);
+
+                                            for (int i = 0; i < nPackL; i++)
+                                            {
+                                                list2.CopyTo(i * _dic_Socket_VSDate[ii].Packlong, data1, 0,
+                                                    _dic_Socket_VSDate[ii].Packlong);
+                                                _dic_Socket_VSport[ii].WriteArray(data1);
+
+
+                                                Thread.Sleep(2);
+                                            }
+
+                                            if (nSurplus != 0)
+                                            {
+                                                byte[] TempData = new byte[nSurplus];
+
+                                                list2.CopyTo(nPackL * _dic_Socket_VSDate[ii].Packlong, TempData, 0,
+                                                    nSurplus);
+                                                list2.Clear();
+
+                                                StoreToList(list2, TempData, nSurplus);
+                                                timer2.Enabled = true;
+
+                                            }
+                                            else
+                                            {
+                                                list2.Clear();
+                                                timer2.Enabled = false;
+                                            }
                                         }
                                     }
                                 }
@@ -816,7 +837,7 @@ namespace GarleRix
                                   Serdate = _dic_Socket_VSDate[ii];
                                   ipe = _dic_Socket_point[ii];
 
-                                foreach (string iss in _dic_Com_Socket.Keys)
+                                foreach (string iss in new List<string>(_dic_Com_Socket.Keys))
                                 {
                                     if (_dic_Com_Socket[iss] == ii && form1.minitorflag &&
                                         form1.minitorCom.Equals(iss))
@@ -834,7 +855,7 @@ namespace GarleRix
                         if (flag)
                         {
                             flag = false;
-                            foreach (Socket ii in _dic_Socket_VSport.Keys)
+                            foreach (Socket ii in new List<Socket>(_dic_Socket_VSport.Keys))
                             {
                                 if (ii == ClientSocket && ClientSocket != null)
                                 {
@@ -857,7 +878,7 @@ namespace GarleRix
                         {
                                 try
                                 {
-                                    foreach (Socket ii in _dic_Socket_VSport.Keys)
+                                    foreach (Socket ii in new List<Socket>(_dic_Socket_VSport.Keys))
                                     {
                                         if (ii == ClientSocket && ClientSocket != null)
                                         {
@@ -928,7 +949,7 @@ namespace GarleRix
                         _dic_Socket_VSport.Add(ClientSocket, Serport);
                          _dic_Socket_VSDate.Add(ClientSocket, Serdate);
                         _dic_Com_Socket.Add(_dic_Socket_VSDate[ClientSocket].GetVsNum(), ClientSocket);
-                        foreach (Socket ii in _dic_Socket_VSport.Keys)
+                        foreach (Socket ii in new List<Socket>(_dic_Socket_VSport.Keys))
                         {
                             
                             
@@ -963,23 +984,26 @@ namespace GarleRix
         /// <param name="e"></param>
         private void timer2_Tick(object sender, EventArgs e)
         {
-            if (UupFlag == false)
+            lock (list2)
             {
-                // Every pending byte is written in one piece, then the list is emptied and the
-                // timer stopped.
-                byte[] data = new byte[list2.Count];
-                list2.CopyTo(0, data, 0, list2.Count);
-                _dic_Socket_VSport[WholeCLiKey].WriteArray(data);
-                list2.Clear();
-                timer2.Enabled = false;
-            }
-            else
-            {
-                byte[] data = new byte[list2.Count];
-                list2.CopyTo(0, data, 0, list2.Count);
-                _dic_Com_AxVSPort[WholeUDPKey].WriteArray(data);
-                list2.Clear();
-                timer2.Enabled = false;
+                if (UupFlag == false)
+                {
+                    // Every pending byte is written in one piece, then the list is emptied and the
+                    // timer stopped.
+                    byte[] data = new byte[list2.Count];
+                    list2.CopyTo(0, data, 0, list2.Count);
+                    _dic_Socket_VSport[WholeCLiKey].WriteArray(data);
+                    list2.Clear();
+                    timer2.Enabled = false;
+                }
+                else
+                {
+                    byte[] data = new byte[list2.Count];
+                    list2.CopyTo(0, data, 0, list2.Count);
+                    _dic_Com_AxVSPort[WholeUDPKey].WriteArray(data);
+                    list2.Clear();
+                    timer2.Enabled = false;
+                }
             }
         }
 
@@ -1028,14 +1052,14 @@ namespace GarleRix
         /// <param name="buf"></param>
         /// <param name="size"></param>
         /// <returns></returns>
-        private ushort StoreToList(System.Collections.ArrayList list, byte[] buf, ushort size)
+        private int StoreToList(System.Collections.ArrayList list, byte[] buf, int size)
         {
-            for (ushort i = 0; i < size; i++)
+            for (int i = 0; i < size; i++)
             {
                 list.Add(buf[i]);
             }
 
-            return (UInt16)list.Count;
+            return list.Count;
         }
         /// <summary>
         /// 虚拟串口接收事件
@@ -1419,7 +1443,7 @@ namespace GarleRix
                     // goes on; any other exception ends the thread.
                     byte[] recvData = locCliInUdpOnrx.Receive(ref IPle);
                     int writeBytes = recvData.Length;
-                    foreach (string key in _dic_Com_UdpClient.Keys)
+                    foreach (string key in new List<string>(_dic_Com_UdpClient.Keys))
                     {
                         if (_dic_Com_UdpClient[key].Equals(locCliInUdpOnrx))
                         {
@@ -1429,54 +1453,57 @@ namespace GarleRix
                             }
                             else
                             {
-                                if (_dic_Com_VSDate[key].timerInterval == 0)
-                                    timer2.Interval = 1;
-                                else
-                                    timer2.Interval = _dic_Com_VSDate[key].timerInterval;
-                                timer2.Enabled = false;
-                                timer2.Enabled = true;
-                                // Makes timer2_Tick write leftovers to the UDP port named by
-                                // WholeUDPKey.
-                                UupFlag = true;
-                                WholeUDPKey = key;
-                                // Same packet rule as TCP. For example, a 300-byte datagram with
-                                // Packlong 128 writes two 128-byte packets and keeps 44 for the
-                                // timer.
-                                if (StoreToList(list2, recvData, (ushort) recvData.Length) >= _dic_Com_VSDate[key].Packlong)
+                                lock (list2)
                                 {
-                                    byte[] data1 = new byte[_dic_Com_VSDate[key].Packlong];
-                                    timer2.Enabled = false;
-                                    UInt16 nPackL = (ushort) (list2.Count / _dic_Com_VSDate[key].Packlong);
-                                    UInt16 nSurplus = (ushort) (list2.Count % _dic_Com_VSDate[key].Packlong);
-
-                                    for (int i = 0; i < nPackL; i++)
-                                    {
-                                        list2.CopyTo(
-                                            i *
-                                            _dic_Com_VSDate[key].Packlong,
-                                            data1, 0,
-                                            _dic_Com_VSDate[key].Packlong);
-                                        _dic_Com_AxVSPort[key].WriteArray(data1);
-                                        Thread.Sleep(2);
-                                    }
-
-                                    if (nSurplus != 0)
-                                    {
-                                        byte[] TempData1 = new byte[nSurplus];
-
-                                        list2.CopyTo(
-                                            nPackL *
-                                            _dic_Com_VSDate[key].Packlong,
-                                            TempData1, 0, nSurplus);
-                                        list2.Clear();
-
-                                        StoreToList(list2, TempData1, nSurplus);
-                                        timer2.Enabled = true;
-                                    }
+                                    if (_dic_Com_VSDate[key].timerInterval == 0)
+                                        timer2.Interval = 1;
                                     else
+                                        timer2.Interval = _dic_Com_VSDate[key].timerInterval;
+                                    timer2.Enabled = false;
+                                    timer2.Enabled = true;
+                                    // Makes timer2_Tick write leftovers to the UDP port named by
+                                    // WholeUDPKey.
+                                    UupFlag = true;
+                                    WholeUDPKey = key;
+                                    // Same packet rule as TCP. For example, a 300-byte datagram with
+                                    // Packlong 128 writes two 128-byte packets and keeps 44 for the
+                                    // timer.
+                                    if (StoreToList(list2, recvData, (ushort) recvData.Length) >= _dic_Com_VSDate[key].Packlong)
                                     {
-                                        list2.Clear();
+                                        byte[] data1 = new byte[_dic_Com_VSDate[key].Packlong];
                                         timer2.Enabled = false;
+                                        UInt16 nPackL = (ushort) (list2.Count / _dic_Com_VSDate[key].Packlong);
+                                        UInt16 nSurplus = (ushort) (list2.Count % _dic_Com_VSDate[key].Packlong);
+
+                                        for (int i = 0; i < nPackL; i++)
+                                        {
+                                            list2.CopyTo(
+                                                i *
+                                                _dic_Com_VSDate[key].Packlong,
+                                                data1, 0,
+                                                _dic_Com_VSDate[key].Packlong);
+                                            _dic_Com_AxVSPort[key].WriteArray(data1);
+                                            Thread.Sleep(2);
+                                        }
+
+                                        if (nSurplus != 0)
+                                        {
+                                            byte[] TempData1 = new byte[nSurplus];
+
+                                            list2.CopyTo(
+                                                nPackL *
+                                                _dic_Com_VSDate[key].Packlong,
+                                                TempData1, 0, nSurplus);
+                                            list2.Clear();
+
+                                            StoreToList(list2, TempData1, nSurplus);
+                                            timer2.Enabled = true;
+                                        }
+                                        else
+                                        {
+                                            list2.Clear();
+                                            timer2.Enabled = false;
+                                        }
                                     }
                                 }
                             }

@@ -81,6 +81,9 @@ namespace GarleRix.Tests
             Ui.Fill(d, "COM123", "UDP", Ui.Port(taken), local, destIp: "999.1.1.1");
             Assert.StartsWith("Udp Error:", Ui.ConfirmWithMessage(d));
             AssertNothingMade(main, "COM123");
+            // The local port is let go, so another program can bind it.
+            using (Socket probe = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+                probe.Bind(new IPEndPoint(IPAddress.Loopback, local));
 
             Ui.Fill(d, "COM123", "UDP", Ui.Port(taken), local);
             Ui.Confirm(d);

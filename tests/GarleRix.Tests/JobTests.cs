@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using AxVSPortLib;
 using Xunit;
@@ -182,6 +183,17 @@ namespace GarleRix.Tests
                 Assert.Equal("89", Ui.Receive(c1.Client, 2));
                 Assert.Equal("89", Ui.Receive(c2.Client, 2));
                 Assert.True(watch.ElapsedMilliseconds >= 250);
+
+                // Both clients sending at once: each byte reaches the serial program once.
+                string got = "";
+                for (int i = 0; i < 3; i++)
+                {
+                    Parallel.ForEach(new[] { c1, c2 }, c => c.Client.Send(Ui.Bytes(string.Concat(Enumerable.Repeat("abcd", 100)))));
+                    got += sp.Read(800);
+                }
+                System.Threading.Thread.Sleep(400);
+                Assert.Equal(0, sp.BytesToRead);
+                Assert.Equal(600, got.Count(ch => ch == 'a'));
             }
         }
 
