@@ -876,6 +876,7 @@ namespace GarleRix
                         }
                         else
                         {
+                                Socket TempCli = null;
                                 try
                                 {
                                     foreach (Socket ii in new List<Socket>(_dic_Socket_VSport.Keys))
@@ -887,7 +888,7 @@ namespace GarleRix
                                                 ? "未连接"
                                                 : "Disconnected");
                                             form1.LVupdeteFlag_delegate(1);
-                                            Socket TempCli = new Socket(AddressFamily.InterNetwork, SocketType.Stream,
+                                            TempCli = new Socket(AddressFamily.InterNetwork, SocketType.Stream,
                                                 ProtocolType.Tcp);
                                             TempCli.Connect(ipe);
                                             _dic_Socket_point.Remove(ii);
@@ -912,11 +913,22 @@ namespace GarleRix
                                                 form1.LVupdeteFlag_delegate(1);
                                             }
 
+                                            // The old socket and its record go, as in the redial
+                                            // below.
+                                            _dic_Socket_VSDate.Remove(ii);
+                                            ii.Close();
                                         }
                                     }
                                 }
                                 catch (Exception ex)
                                 {
+                                    // A socket that failed to connect is closed before the next
+                                    // try.
+                                    if (TempCli != null && TempCli != ClientSocket)
+                                    {
+                                        TempCli.Close();
+                                    }
+
                                     Thread.Sleep(200);
                                     continue;
                                 }
@@ -929,9 +941,10 @@ namespace GarleRix
                  
                     // Redial to the stored endpoint. On success, every map entry of the old socket
                     // is moved to the new one.
+                    Socket TempCli = null;
                     try
                     {
-                        Socket TempCli= new Socket(AddressFamily.InterNetwork, SocketType.Stream,
+                        TempCli= new Socket(AddressFamily.InterNetwork, SocketType.Stream,
                             ProtocolType.Tcp);
                         TempCli.Connect(ipe);
                         _dic_Socket_point.Remove(ClientSocket);
@@ -970,6 +983,12 @@ namespace GarleRix
                     }
                     catch (Exception e)
                     {
+                        // A socket that failed to connect is closed before the next try.
+                        if (TempCli != null && TempCli != ClientSocket)
+                        {
+                            TempCli.Close();
+                        }
+
                         Thread.Sleep(200);
                         continue;
                     }

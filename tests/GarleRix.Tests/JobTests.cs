@@ -115,7 +115,12 @@ namespace GarleRix.Tests
                 c2.Client.Send(Ui.Bytes("two"));
                 Assert.Equal("two", sp.Read(3));
 
-                c1.Close();
+                // A client that resets is taken off too, and the others still get the data.
+                c1.Client.LingerState = new LingerOption(true, 0);
+                c1.Client.Close();
+                System.Threading.Thread.Sleep(300);
+                sp.Write("left");
+                Assert.Equal("left", Ui.Receive(c2.Client, 4));
                 c2.Close();
                 Ui.WaitFor(() => Ui.Row(main, "COM104")[4] == "Listen...");
             }
