@@ -861,8 +861,8 @@ namespace GarleRix
                                 {
                                     _dic_Socket_VSDate[ii].SetVsNetState(_dic_Socket_VSDate[ii].VsNetState =
                                         form1.LanguageFlagf == 1 ? "未连接" : "Disconnected");
-                                    // Setting the endpoint here makes it available for the redial
-                                    // even if no data arrived first.
+                                    // The endpoint, port and record are read again for the redial,
+                                    // as after each received chunk.
                                     ipe = _dic_Socket_point[ii];
                                     Serport = _dic_Socket_VSport[ii];
                                     Serdate = _dic_Socket_VSDate[ii];
