@@ -833,9 +833,6 @@ namespace GarleRix
                                 // Each received chunk also marks the record as connected again.
                                 _dic_Socket_VSDate[ii].SetVsNetState(_dic_Socket_VSDate[ii].VsNetState =
                                     form1.LanguageFlagf == 1 ? "已连接" : "Connected");
-                                Serport = _dic_Socket_VSport[ii];
-                                  Serdate = _dic_Socket_VSDate[ii];
-                                  ipe = _dic_Socket_point[ii];
 
                                 foreach (string iss in new List<string>(_dic_Com_Socket.Keys))
                                 {
@@ -861,12 +858,6 @@ namespace GarleRix
                                 {
                                     _dic_Socket_VSDate[ii].SetVsNetState(_dic_Socket_VSDate[ii].VsNetState =
                                         form1.LanguageFlagf == 1 ? "未连接" : "Disconnected");
-                                    // The endpoint, port and record are read again for the redial,
-                                    // as after each received chunk.
-                                    ipe = _dic_Socket_point[ii];
-                                    Serport = _dic_Socket_VSport[ii];
-                                    Serdate = _dic_Socket_VSDate[ii];
-
                                     form1.LVupdeteFlag_delegate(1);
 
                                 }
