@@ -56,7 +56,7 @@ namespace GarleRix
         private Thread UDP_thread;
         private Socket WholeCLiKey;
         private Socket WholeSocket;
-        private bool UupFlag;
+        private bool UdpFlag;
         private IPEndPoint WholeUdpCli;
         private string WholeUDPKey;
         private string[] netprotocol = new string[] { "Tcp Client", "Tcp Server", "UDP" };
@@ -178,10 +178,10 @@ namespace GarleRix
             this.Netpro_comboBox.SelectedIndex = 0;
             // Both IP lists are prefilled with this host's addresses. The user may still type any
             // address, which IPAddress.Parse checks on confirm.
-            foreach (IPAddress aa in Dns.GetHostByName(Dns.GetHostName()).AddressList)
+            foreach (IPAddress address in Dns.GetHostByName(Dns.GetHostName()).AddressList)
             {
-                Destip_comboBox.Items.Add(aa.ToString());
-                Localip_comboBox.Items.Add(aa.ToString());
+                Destip_comboBox.Items.Add(address.ToString());
+                Localip_comboBox.Items.Add(address.ToString());
             }
             Destip_comboBox.SelectedIndex = 0;
             Localip_comboBox.SelectedIndex = 0;
@@ -458,11 +458,11 @@ namespace GarleRix
                             UDP_thread = new Thread(UDP_receiveMesg);
                             UDP_thread.IsBackground = true;
 
-                            IPEndPoint DestIndPt = new IPEndPoint(IPAddress.Parse(Destip_comboBox.Text),
+                            IPEndPoint DestPoint = new IPEndPoint(IPAddress.Parse(Destip_comboBox.Text),
                                 int.Parse(Destport_textBox.Text));
                             // The destination is keyed by the local client so both UDP handlers
                             // can find it from the client alone.
-                            _dic_LocClient_DestPoint.Add(locCli, DestIndPt);
+                            _dic_LocClient_DestPoint.Add(locCli, DestPoint);
 
                             string Note = Note_textBox.Text;
                             string VsportNum = Vsport_comboBox.Text;
@@ -827,9 +827,9 @@ namespace GarleRix
                                     }
                                 }
 
-                                 int ii1= (int)_dic_Socket_VSDate[ii].NetRecvBytes + temp;
-                                _dic_Socket_VSDate[ii].NetRecvBytes = (uint)ii1;
-                                _dic_Socket_VSDate[ii].SetVsNetReceCnt((uint) ii1);
+                                int netCount = (int)_dic_Socket_VSDate[ii].NetRecvBytes + temp;
+                                _dic_Socket_VSDate[ii].NetRecvBytes = (uint)netCount;
+                                _dic_Socket_VSDate[ii].SetVsNetReceCnt((uint) netCount);
                                 // Each received chunk also marks the record as connected again.
                                 _dic_Socket_VSDate[ii].SetVsNetState(_dic_Socket_VSDate[ii].VsNetState =
                                     form1.LanguageFlagf == 1 ? "已连接" : "Connected");
@@ -996,7 +996,7 @@ namespace GarleRix
         {
             lock (list2)
             {
-                if (UupFlag == false)
+                if (UdpFlag == false)
                 {
                     // Every pending byte is written in one piece, then the list is emptied and the
                     // timer stopped.
@@ -1024,7 +1024,7 @@ namespace GarleRix
         /// <param name="e"></param>
         private void timer_Tick(object sender, EventArgs e)
         {
-            if (UupFlag == false)
+            if (UdpFlag == false)
             {
                 // Leftovers are staged in Buff2, and only list.Count bytes are sent.
                 list.CopyTo(0, Buff2, 0, list.Count);
@@ -1045,7 +1045,7 @@ namespace GarleRix
             }
         }
 
-        private void clithh(object o)
+        private void ClientSendList(object o)
         {
             Socket sk = o as Socket;
             while (list.Count > _dic_Socket_VSDate[sk].Packlong)
@@ -1444,14 +1444,14 @@ namespace GarleRix
 
             // Filled with each datagram's sender. Replies still go to the configured destination,
             // not to this address.
-            IPEndPoint IPle = new IPEndPoint(IPAddress.Any, 0);
+            IPEndPoint senderPoint = new IPEndPoint(IPAddress.Any, 0);
             while (true)
             {
                 try
                 {
                     // Blocks for one whole datagram. A SocketException is ignored and the loop
                     // goes on; any other exception ends the thread.
-                    byte[] recvData = locCliInUdpOnrx.Receive(ref IPle);
+                    byte[] recvData = locCliInUdpOnrx.Receive(ref senderPoint);
                     int writeBytes = recvData.Length;
                     foreach (string key in new List<string>(_dic_Com_UdpClient.Keys))
                     {
@@ -1473,7 +1473,7 @@ namespace GarleRix
                                     timer2.Enabled = true;
                                     // Makes timer2_Tick write leftovers to the UDP port named by
                                     // WholeUDPKey.
-                                    UupFlag = true;
+                                    UdpFlag = true;
                                     WholeUDPKey = key;
                                     // Same packet rule as TCP. For example, a 300-byte datagram with
                                     // Packlong 128 writes two 128-byte packets and keeps 44 for the
@@ -1518,9 +1518,9 @@ namespace GarleRix
                                 }
                             }
                             // Counts every datagram's full length.
-                            int i1 = (int) _dic_Com_VSDate[key].NetRecvBytes + writeBytes;
-                            _dic_Com_VSDate[key].NetRecvBytes = (uint) i1;
-                            _dic_Com_VSDate[key].SetVsNetReceCnt((uint) i1);
+                            int netCount = (int) _dic_Com_VSDate[key].NetRecvBytes + writeBytes;
+                            _dic_Com_VSDate[key].NetRecvBytes = (uint) netCount;
+                            _dic_Com_VSDate[key].SetVsNetReceCnt((uint) netCount);
                             if (form1.minitorflag && form1.minitorCom.Equals(key))
                             {
                                 form1.monitor.AddListview_Dele(key, writeBytes, recvData,(Color.Blue));
@@ -1599,7 +1599,7 @@ namespace GarleRix
                         timer.Enabled = true;
                         // Makes timer_Tick send leftovers through the UDP client named by
                         // WholeUDPKey.
-                        UupFlag = true;
+                        UdpFlag = true;
                         WholeUDPKey = key;
                         if (StoreToList(list, data, (ushort) data.Length) >= _dic_Com_VSDate[key].Packlong)
                         {
@@ -1635,9 +1635,9 @@ namespace GarleRix
                         }
                     }
 
-                    int i1 = (int)_dic_Com_VSDate[key].UartRecveBytes + writeBytes;
-                    _dic_Com_VSDate[key].UartRecveBytes = (uint)i1;
-                    _dic_Com_VSDate[key].SetVsUartReceCnt((uint)i1);
+                    int uartCount = (int)_dic_Com_VSDate[key].UartRecveBytes + writeBytes;
+                    _dic_Com_VSDate[key].UartRecveBytes = (uint)uartCount;
+                    _dic_Com_VSDate[key].SetVsUartReceCnt((uint)uartCount);
                     if (form1.minitorflag && form1.minitorCom.Equals(key))
                     {
                         form1.monitor.AddListview(key, writeBytes, data, Color.Black);
