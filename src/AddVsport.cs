@@ -152,8 +152,7 @@ namespace GarleRix
         {
             UI_LanguageInit();
             // Offers COM1 through COM255. Names already taken are removed in the next step.
-            short i = 0;
-            i = 1;
+            short i = 1;
             while (i <= 255)
             {
                 Vsport_comboBox.Items.Add("COM" + i);
@@ -386,7 +385,7 @@ namespace GarleRix
                         string VsNetLocalIp = Localip_comboBox.Text;
                         string VsNetLocalPort = Localport_textBox.Text;
                         string VsUartReceCnt = UartRecveBytes.ToString();
-                        string VsNetReceCnt = NetRecvBytes.ToString();;
+                        string VsNetReceCnt = NetRecvBytes.ToString();
                         string VsNetState1 = LanguageFlag == 1 ? "监听..." : "Listen...";
                         VSDate vsde = new VSDate(Note, VsportNum, VsState, VsNetState, Vsnetpro, VsDestIp, VsDestport,
                         VsNetLocalIp, VsNetLocalPort, VsUartReceCnt, VsNetReceCnt, VsNetState1);
@@ -474,7 +473,7 @@ namespace GarleRix
                             string VsNetLocalIp = Localip_comboBox.Text;
                             string VsNetLocalPort = Localport_textBox.Text;
                             string VsUartReceCnt = UartRecveBytes.ToString();
-                            string VsNetReceCnt = NetRecvBytes.ToString(); ;
+                            string VsNetReceCnt = NetRecvBytes.ToString();
                             // UDP has no connection state, so the column just shows the protocol.
                             string VsNetState1 = "UDP";
                             VSDate vsde = new VSDate(Note, VsportNum, VsState, VsNetState, Vsnetpro, VsDestIp, VsDestport,
@@ -550,7 +549,6 @@ namespace GarleRix
                                 _dic_Com_VSDate[key].TcpSer_SetVsNetState(form1.LanguageFlagf == 1 ? "已连接" : "Connected","add");
                                 _dic_TcpCLiSocket_Com.Add(socket, key);
                                 EndPoint clientep = socket.RemoteEndPoint;
-                                string s = clientep.ToString().Substring(0, clientep.ToString().IndexOf(":"));
                                 // RemoteEndPoint reads as "address:port"; the part before the
                                 // first colon is the address and the rest is the port.
                                 _dic_Com_VSDate[key].SetVsDestIp(clientep.ToString().Substring(0, clientep.ToString().IndexOf(":")));
@@ -571,7 +569,7 @@ namespace GarleRix
                         continue;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     Thread.Sleep(200);
                     continue;
@@ -731,7 +729,7 @@ namespace GarleRix
                         break;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                   break;
                 }
@@ -911,7 +909,7 @@ namespace GarleRix
                                         }
                                     }
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                     // A socket that failed to connect is closed before the next
                                     // try.
@@ -927,7 +925,7 @@ namespace GarleRix
 
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                  
                     // Redial to the stored endpoint. On success, every map entry of the old socket
@@ -972,7 +970,7 @@ namespace GarleRix
                         // connect can return at once.
                         continue;
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         // A socket that failed to connect is closed before the next try.
                         if (TempCli != null && TempCli != ClientSocket)
@@ -1078,8 +1076,7 @@ namespace GarleRix
         /// <param name="e"></param>
         private void axVSPortAx1_OnRxChar(object sender, _IVSPortAxEvents_OnRxCharEvent e)
         {
-            byte[] data = new byte[e.count];
-            data = axVSPortAx1.ReadArray(e.count) as byte[];
+            byte[] data = axVSPortAx1.ReadArray(e.count) as byte[];
             int writeBytes = data.Length;
             // The sender is compared with each socket's port, so only that port's socket is
             // served.
@@ -1195,9 +1192,7 @@ namespace GarleRix
             // program that opened it. Anything else is treated as closed.
             if (e.opened && axVSPortAx1.PortOpenAppPath.Length != 0)
             {
-                Dictionary<string, AxVSPortAx>.KeyCollection keys = _dic_Com_AxVSPort.Keys;
-                Dictionary<string, VSDate>.KeyCollection strings = _dic_Com_VSDate.Keys;
-                foreach (string key in keys)
+                foreach (string key in _dic_Com_AxVSPort.Keys)
                 {
                     if (sender.Equals(_dic_Com_AxVSPort[key]))
                     {
@@ -1231,9 +1226,7 @@ namespace GarleRix
         {
             if (e.opened && axVSPortAx_TcpS.PortOpenAppPath.Length != 0)
             {
-                Dictionary<string, AxVSPortAx>.KeyCollection keys = _dic_Com_AxVSPort.Keys;
-                Dictionary<string, VSDate>.KeyCollection strings = _dic_Com_VSDate.Keys;
-                foreach (string key in keys)
+                foreach (string key in _dic_Com_AxVSPort.Keys)
                 {
                     if (sender.Equals(_dic_Com_AxVSPort[key]))
                     {
@@ -1399,10 +1392,9 @@ namespace GarleRix
                 }
 
                 s = s + "," + _dic_Com_AxVSPort[com].Databits;
-                string str2 = s;
                 // Example: Baudrate 115200, Parity 2, Databits 7 and StopBits 0 give
                 // "115200,E,7,1".
-                s = str2 + "," + ((_dic_Com_AxVSPort[com].StopBits == 0) ? "1" : "2");
+                s = s + "," + ((_dic_Com_AxVSPort[com].StopBits == 0) ? "1" : "2");
                 long controlHandShake = _dic_Com_AxVSPort[com].ControlHandShake;
                 long flowReplace = _dic_Com_AxVSPort[com].FlowReplace;
                 // X is added when bit 0 of the handshake and all bits of 0x43 in FlowReplace are
@@ -1528,7 +1520,7 @@ namespace GarleRix
                         }
                     }
                 }
-                catch (SocketException ex)
+                catch (SocketException)
                 {
                 }
             }
@@ -1539,9 +1531,7 @@ namespace GarleRix
         {
             if (e.opened && axVSPortAx_UDP.PortOpenAppPath.Length != 0)
             {
-                Dictionary<string, AxVSPortAx>.KeyCollection keys = _dic_Com_AxVSPort.Keys;
-                Dictionary<string, VSDate>.KeyCollection strings = _dic_Com_VSDate.Keys;
-                foreach (string key in keys)
+                foreach (string key in _dic_Com_AxVSPort.Keys)
                 {
                     if (sender.Equals(_dic_Com_AxVSPort[key]))
                     {
