@@ -688,7 +688,7 @@ namespace GarleRix
                                 if (iss == _dic_TcpCLiSocket_Com[ClientSocket] && form1.minitorflag &&
                                     form1.minitorCom.Equals(iss))
                                 {
-                                    form1.monitor.AddListview_Dele(iss, temp, buff1,(Color.Blue));
+                                    form1.monitor.AddListview_Dele(iss, temp, buff1, Color.Blue);
                                 }
                             }
                         }
@@ -787,7 +787,7 @@ namespace GarleRix
                                         timer2.Enabled = true;
                                         // Tells timer2_Tick which socket's port gets the leftovers.
                                         WholeCLiKey = ii;
-                                        if (StoreToList(list2, buff1, (ushort)buff1.Length) >= _dic_Socket_VSDate[ii].Packlong)
+                                        if (StoreToList(list2, buff1, buff1.Length) >= _dic_Socket_VSDate[ii].Packlong)
                                         {
                                             byte[] data1 = new byte[_dic_Socket_VSDate[ii].Packlong];
                                             timer2.Enabled = false;
@@ -837,7 +837,7 @@ namespace GarleRix
                                     if (_dic_Com_Socket[iss] == ii && form1.minitorflag &&
                                         form1.minitorCom.Equals(iss))
                                     {
-                                        form1.monitor.AddListview_Dele(iss, temp, buff1,(Color.Blue));
+                                        form1.monitor.AddListview_Dele(iss, temp, buff1, Color.Blue);
                                     }
                                 }
                             }
@@ -1096,7 +1096,7 @@ namespace GarleRix
                             if (_dic_Socket_VSDate[ii].timerInterval == 0)
                                 timer.Interval = 1;
                             else
-                                timer.Interval = (int) _dic_Socket_VSDate[ii].timerInterval;
+                                timer.Interval = _dic_Socket_VSDate[ii].timerInterval;
                             timer.Enabled = false;
                             timer.Enabled = true;
                             // Tells timer_Tick which socket receives the leftovers.
@@ -1112,10 +1112,10 @@ namespace GarleRix
                                 for (var i = 0; i < nPackL; i++)
                                 {
                                     list.CopyTo(i * _dic_Socket_VSDate[ii].Packlong, Buff2, 0,
-                                        (int)_dic_Socket_VSDate[ii].Packlong);
+                                        _dic_Socket_VSDate[ii].Packlong);
                                     // Sends exactly Packlong bytes from Buff2. For example, 250
                                     // stored with Packlong 100 sends two packets and keeps 50.
-                                    ii.Send(Buff2, (int)_dic_Socket_VSDate[ii].Packlong, SocketFlags.None);
+                                    ii.Send(Buff2, _dic_Socket_VSDate[ii].Packlong, SocketFlags.None);
 
                                     Thread.Sleep(2);
                                 }
@@ -1281,7 +1281,7 @@ namespace GarleRix
                             if (_dic_Com_VSDate[key].timerInterval == 0)
                                 timer.Interval = 1;
                             else
-                                timer.Interval = (int) _dic_Com_VSDate[key].timerInterval;
+                                timer.Interval = _dic_Com_VSDate[key].timerInterval;
                             timer.Enabled = false;
                             timer.Enabled = true;
                             // Tells timer_Tick to send the leftovers to every client.
@@ -1294,8 +1294,8 @@ namespace GarleRix
                                 for (int i = 0; i < nPackL; i++)
                                 {
                                     list.CopyTo(i * _dic_Com_VSDate[key].Packlong, Buff2, 0,
-                                        (int) _dic_Com_VSDate[key].Packlong);
-                                    TcpSer_SendAll(Buff2, (int) _dic_Com_VSDate[key].Packlong);
+                                        _dic_Com_VSDate[key].Packlong);
+                                    TcpSer_SendAll(Buff2, _dic_Com_VSDate[key].Packlong);
 
                                     Thread.Sleep(2);
                                 }
@@ -1470,7 +1470,7 @@ namespace GarleRix
                                     // Same packet rule as TCP. For example, a 300-byte datagram with
                                     // Packlong 128 writes two 128-byte packets and keeps 44 for the
                                     // timer.
-                                    if (StoreToList(list2, recvData, (ushort) recvData.Length) >= _dic_Com_VSDate[key].Packlong)
+                                    if (StoreToList(list2, recvData, recvData.Length) >= _dic_Com_VSDate[key].Packlong)
                                     {
                                         byte[] data1 = new byte[_dic_Com_VSDate[key].Packlong];
                                         timer2.Enabled = false;
@@ -1515,7 +1515,7 @@ namespace GarleRix
                             _dic_Com_VSDate[key].SetVsNetReceCnt((uint) netCount);
                             if (form1.minitorflag && form1.minitorCom.Equals(key))
                             {
-                                form1.monitor.AddListview_Dele(key, writeBytes, recvData,(Color.Blue));
+                                form1.monitor.AddListview_Dele(key, writeBytes, recvData, Color.Blue);
                             }
                         }
                     }
@@ -1584,7 +1584,7 @@ namespace GarleRix
                         if (_dic_Com_VSDate[key].timerInterval == 0)
                             timer.Interval = 1;
                         else
-                            timer.Interval = (int) _dic_Com_VSDate[key].timerInterval;
+                            timer.Interval = _dic_Com_VSDate[key].timerInterval;
                         timer.Enabled = false;
                         timer.Enabled = true;
                         // Makes timer_Tick send leftovers through the UDP client named by
@@ -1599,10 +1599,10 @@ namespace GarleRix
                             for (int i = 0; i < nPackL; i++)
                             {
                                 list.CopyTo(i * _dic_Com_VSDate[key].Packlong, Buff2, 0,
-                                    (int) _dic_Com_VSDate[key].Packlong);
+                                    _dic_Com_VSDate[key].Packlong);
                                 // Each full packet is sent as its own datagram of exactly Packlong
                                 // bytes.
-                                _dic_Com_UdpClient[key].Send(Buff2, (int) _dic_Com_VSDate[key].Packlong,
+                                _dic_Com_UdpClient[key].Send(Buff2, _dic_Com_VSDate[key].Packlong,
                                     _dic_LocClient_DestPoint[_dic_Com_UdpClient[key]]);
                                 Thread.Sleep(2);
                             }
