@@ -12,11 +12,11 @@ using Xunit;
 
 namespace GarleRix.Tests
 {
-    /// <summary>One test for each job of the program, J1 to J11.</summary>
+    /// <summary>One test for each job of the program.</summary>
     public class JobTests
     {
         [Fact]
-        public void J1_StartShowsTheListTheSettingsAndTheButtons()
+        public void StartShowsTheListTheSettingsAndTheButtons()
         {
             Form1 main = Ui.Main();
             Assert.Equal(1, Ui.Find<NumericUpDown>(main, "interval_numericUpDown").Value);
@@ -30,7 +30,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void J2_AddDialogOffersFreeNamesProtocolsAddressesAndLanguage()
+        public void AddDialogOffersFreeNamesProtocolsAddressesAndLanguage()
         {
             Form1 main = Ui.Main();
             using (UdpClient peer = Ui.Udp())
@@ -72,7 +72,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void J3_TcpClientBridgeRelaysBothWaysAndCounts()
+        public void TcpClientBridgeRelaysBothWaysAndCounts()
         {
             Form1 main = Ui.Main();
             TcpListener server = Ui.Listen();
@@ -94,7 +94,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void J4_TcpServerBridgeServesEveryClientAndTakesOffThoseThatLeave()
+        public void TcpServerBridgeServesEveryClientAndTakesOffThoseThatLeave()
         {
             Form1 main = Ui.Main();
             int port = Ui.FreePort();
@@ -127,7 +127,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void J5_UdpBridgeRelaysDatagramsToAndFromTheDestination()
+        public void UdpBridgeRelaysDatagramsToAndFromTheDestination()
         {
             Form1 main = Ui.Main();
             UdpClient peer = Ui.Udp();
@@ -145,7 +145,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void J6_MergeModeSendsFullPacketsAtOnceAndTheRestAfterTheTimeout()
+        public void MergeModeSendsFullPacketsAtOnceAndTheRestAfterTheTimeout()
         {
             Form1 main = Ui.Main(packLong: 4, interval: 300);
             Ui.Find<Button>(Ui.Add(main), "Vscancle_button").PerformClick();
@@ -203,7 +203,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void J7_TcpClientRedialsTheSameAddressAfterTheServerDrops()
+        public void TcpClientRedialsTheSameAddressAfterTheServerDrops()
         {
             Form1 main = Ui.Main();
             TcpListener server = Ui.Listen();
@@ -233,7 +233,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void J8_SerialOpenAndCloseShowInTheRowAndTheMonitor()
+        public void SerialOpenAndCloseShowInTheRowAndTheMonitor()
         {
             Form1 main = Ui.Main();
             using (UdpClient peer = Ui.Udp())
@@ -251,7 +251,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void J9_SerialSettingsShowInTheRow()
+        public void SerialSettingsShowInTheRow()
         {
             Form1 main = Ui.Main();
             using (UdpClient peer = Ui.Udp())
@@ -263,7 +263,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void J10_MonitorShowsOnlyTheSelectedPortsDataInItsColours()
+        public void MonitorShowsOnlyTheSelectedPortsDataInItsColours()
         {
             Form1 main = Ui.Main();
             UdpClient peer = Ui.Udp();
@@ -294,7 +294,7 @@ namespace GarleRix.Tests
         }
 
         [Fact]
-        public void J11_StrictBaudrateAndBreakGoToNewPortsAndToPortsAlreadyMade()
+        public void StrictBaudrateAndBreakGoToNewPortsAndToPortsAlreadyMade()
         {
             Form1 main = Ui.Main();
             CheckBox strict = Ui.Find<CheckBox>(main, "StrictBaudrate_checkBox");
